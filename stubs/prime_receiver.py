@@ -49,11 +49,11 @@ class Service:
     def SaveData(self, p, body):
         if not self.signed_in(p):
             return LOGIN_REFUSED, {}
-        ds = body.find(TNS.join("{}") + "ds")
+        ds = body.find("{%s}ds" % TNS)
         # Every table of the DataSet is named in its schema, also one without rows.
         tables = {e.get("name") for choice in ds.iter(XS + "choice") for e in choice.findall(XS + "element")}
         at = datetime.datetime.utcnow().strftime("%Y-%m-%dT%H:%M:%SZ")
-        for data in ds.find(DIFFGRAM) or []:
+        for data in ds.find(DIFFGRAM):
             for row in data:
                 values = {local(c.tag): c.text for c in row}
                 self.db.execute("INSERT OR REPLACE INTO records VALUES (?, ?, ?, ?)",

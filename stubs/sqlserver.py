@@ -2,9 +2,8 @@
 
 It speaks enough TDS (7.4, no encryption) on 127.0.0.1 for the program's
 System.Data.SqlClient: PRELOGIN, LOGIN7, and each statement as an RPC to
-sp_executesql (or a plain SQL batch). Every statement runs unchanged, with its
-parameters, on an SQLite database file; the file is created from the schema
-file when it is new. A statement that SQLite refuses comes back as a SQL error
+sp_executesql. Every statement runs unchanged, with its parameters, on an
+SQLite database file; the file is created from the schema file when it is new. A statement that SQLite refuses comes back as a SQL error
 with SQLite's message.
 
     python3 stubs/sqlserver.py --port 1433 --db local.db --schema src/PrimeLocal.sql
@@ -15,7 +14,7 @@ import socketserver
 import sqlite3
 import struct
 
-PRELOGIN, LOGIN7, RPC, BATCH, REPLY = 0x12, 0x10, 0x03, 0x01, 0x04
+PRELOGIN, LOGIN7, RPC, REPLY = 0x12, 0x10, 0x03, 0x04
 COLLATION = bytes([0x09, 0x04, 0xD0, 0x00, 0x34])
 
 
@@ -57,17 +56,11 @@ def parse_rpc(data):
         name = data[pos + 1:pos + 1 + 2 * n].decode("utf-16-le")
         pos += 1 + 2 * n + 1  # name, status flags
         kind = data[pos]
-        if kind == 0xE7:  # NVARCHAR: max length, collation, 2-byte length
-            pos += 8
-            size = struct.unpack_from("<H", data, pos)[0]
-            pos += 2
-        elif kind == 0x63:  # NTEXT: 4-byte max length, collation, 4-byte length
-            pos += 10
-            size = struct.unpack_from("<i", data, pos)[0]
-            pos += 4
-        else:
+        if kind != 0xE7:
             raise ValueError("parameter type 0x%02X is not supported" % kind)
-        if size in (0xFFFF, -1):
+        size = struct.unpack_from("<H", data, pos + 8)[0]  # after the max length and collation
+        pos += 10
+        if size == 0xFFFF:
             values.append((name, None))
         else:
             values.append((name, data[pos:pos + size].decode("utf-16-le")))
@@ -145,17 +138,12 @@ class Handler(socketserver.BaseRequestHandler):
                 self.send(prelogin_reply())
             elif kind == LOGIN7:
                 self.send(login_reply())
-            elif kind in (RPC, BATCH):
+            elif kind == RPC:
                 try:
-                    if kind == RPC:
-                        stmt, params = parse_rpc(data)
-                    else:
-                        stmt, params = data[struct.unpack_from("<I", data)[0]:].decode("utf-16-le"), {}
+                    stmt, params = parse_rpc(data)
                     self.send(result(db.execute(stmt, params)))
                 except (sqlite3.Error, ValueError) as ex:
                     self.send(error(str(ex)))
-            else:
-                self.send(done(0))
         db.close()
 
 
