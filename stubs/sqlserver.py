@@ -3,8 +3,8 @@
 It speaks enough TDS (7.4, no encryption) on 127.0.0.1 for the program's
 System.Data.SqlClient: PRELOGIN, LOGIN7, and each statement as an RPC to
 sp_executesql. Every statement runs unchanged, with its parameters, on an
-SQLite database file; the file is created from the schema file when it is new. A statement that SQLite refuses comes back as a SQL error
-with SQLite's message.
+SQLite database file; the file is created from the schema file when it is new.
+A statement that SQLite refuses comes back as a SQL error with SQLite's message.
 
     python3 stubs/sqlserver.py --port 1433 --db local.db --schema src/PrimeLocal.sql
 """
@@ -103,7 +103,7 @@ def result(cursor):
 
 class Handler(socketserver.BaseRequestHandler):
     def read_message(self):
-        kind, data = None, b""
+        data = b""
         while True:
             header = self.recv(8)
             if header is None:
