@@ -36,14 +36,13 @@ namespace PrimeUpload
                 if (ConfigurationManager.AppSettings["ForceTablesSplit"].ToUpper() == "TRUE")
                     bolForceTablesSplit = true;
 
-            // This is the row limit per upload call, 500 unless the config sets a non-empty,
-            // non-zero value.
+            // This is the row limit per upload call, 500 unless the config sets a positive number.
             int MaxPageSize = 500;
             if (ConfigurationManager.AppSettings["MaxPageSize"] != null && ConfigurationManager.AppSettings["MaxPageSize"] != "0" && ConfigurationManager.AppSettings["MaxPageSize"] != "")
             {
                 int iMaxPageSize = 500;
-                int.TryParse(ConfigurationManager.AppSettings["MaxPageSize"], out iMaxPageSize);
-                MaxPageSize = iMaxPageSize;
+                if (int.TryParse(ConfigurationManager.AppSettings["MaxPageSize"], out iMaxPageSize) && iMaxPageSize > 0)
+                    MaxPageSize = iMaxPageSize;
             }
 
             bool bKeepConsoleAlive = true;

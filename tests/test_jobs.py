@@ -135,7 +135,8 @@ class Upload(unittest.TestCase):
         for page in ("1 to 2", "3 to 4", "5 to 5"):
             self.assertIn("sending COMPANY split up data (%s) to web service..." % page, out)
         self.assertHolds(range(1, 6))
-        out = self.run_exe("other", "pw", "-S", ForceTablesSplit="TRUE")
+        # A MaxPageSize that is not a number leaves the 500 rows a call.
+        out = self.run_exe("other", "pw", "-S", MaxPageSize="abc", ForceTablesSplit="TRUE")
         self.assertEqual(re.findall(r"sending (\w+) data \(5 rows\) to web service", out), TABLES)
         self.assertHolds(range(1, 6), login="other")
 
