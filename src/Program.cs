@@ -481,7 +481,7 @@ namespace PrimeUpload
                     {
                         // Groups are in scope when their code appears as a shareholder code in one
                         // of the agent's companies.
-                        strWHERE = strWHERE + " (GROUPCODE  in (select code from shareholders where CO_CODE in (select CODE from COMPANY where AGENT_CODE like @AgentCode))) AND ";
+                        strWHERE = strWHERE + " (GROUPCODE  in (select code from shareholders where CO_CODE in (select CODE from COMPANY where AGENT_CODE = @AgentCode))) AND ";
                     }
                     else
                     {
@@ -512,7 +512,7 @@ namespace PrimeUpload
 
                     if (strAgentCode != "")
                     {
-                        strWHERE = strWHERE + " (GROUPCODE  in (select code from shareholders where CO_CODE in (select CODE from COMPANY where AGENT_CODE like @AgentCode))) AND ";
+                        strWHERE = strWHERE + " (GROUPCODE  in (select code from shareholders where CO_CODE in (select CODE from COMPANY where AGENT_CODE = @AgentCode))) AND ";
                     }
                     else
                     {
@@ -1126,7 +1126,7 @@ namespace PrimeUpload
 
                 if (strAgentCode != "")
                 {
-                    strSQL = strSQL + " (GROUPCODE  in (select code from shareholders where CO_CODE in (select CODE from COMPANY where AGENT_CODE like @AgentCode))) ";
+                    strSQL = strSQL + " (GROUPCODE  in (select code from shareholders where CO_CODE in (select CODE from COMPANY where AGENT_CODE = @AgentCode))) ";
                 }
                 else
                 {
@@ -1156,7 +1156,7 @@ namespace PrimeUpload
 
                 if (strAgentCode != "")
                 {
-                    strSQL = strSQL + " (GROUPCODE  in (select code from shareholders where CO_CODE in (select CODE from COMPANY where AGENT_CODE like @AgentCode))) ";
+                    strSQL = strSQL + " (GROUPCODE  in (select code from shareholders where CO_CODE in (select CODE from COMPANY where AGENT_CODE = @AgentCode))) ";
                 }
                 else
                 {
