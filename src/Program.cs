@@ -1321,6 +1321,10 @@ namespace PrimeUpload
                 error = "Could not load current records for server delete::" + ex.Message;
                 return;
             }
+            finally
+            {
+                SQLcmd.Connection.Close();
+            }
 
             try{
                 Console.WriteLine("Sending delete lists to webservice...");
