@@ -784,8 +784,7 @@ namespace PrimeUpload
                                 int from = pageStep * MaxPageSize + 1;
                                 int to = ((pageStep + 1) * MaxPageSize);
 
-                                DataView dv = new DataView();
-                                dv = ds2.Tables[0].DefaultView;
+                                DataView dv = ds2.Tables[0].DefaultView;
                                 // RowNum comes from ROW_NUMBER in the query and starts at 1, so
                                 // page n covers RowNum n*MaxPageSize+1 to (n+1)*MaxPageSize. With
                                 // MaxPageSize 500 and 1200 rows, the pages are 1-500, 501-1000 and
