@@ -40,7 +40,7 @@ namespace PrimeUpload
             int MaxPageSize = 500;
             if (ConfigurationManager.AppSettings["MaxPageSize"] != null && ConfigurationManager.AppSettings["MaxPageSize"] != "0" && ConfigurationManager.AppSettings["MaxPageSize"] != "")
             {
-                int iMaxPageSize = 500;
+                int iMaxPageSize;
                 if (int.TryParse(ConfigurationManager.AppSettings["MaxPageSize"], out iMaxPageSize) && iMaxPageSize > 0)
                     MaxPageSize = iMaxPageSize;
             }
