@@ -215,7 +215,7 @@ namespace PrimeUpload
                 string strpwrd = arrPWord[i].ToString();
                 string strAgentCode = arrAgentCode[i].ToString();
 
-                Console.WriteLine("PROCESSING " + (i+1).ToString() + " of " + arrUname.Count + ". UN:" + arrUname[i].ToString() + "; AgentCode:" + strAgentCode);
+                Console.WriteLine("PROCESSING " + (i+1).ToString() + " of " + arrUname.Count + ". UN:" + struname + "; AgentCode:" + strAgentCode);
                 
                 int iRes;
 
